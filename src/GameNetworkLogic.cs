@@ -153,7 +153,7 @@ public class GameNetworkLogic : gameListener
 	/// </summary>
 	public override void OnEntitySpawn(int id, short entityType, Properties p)
 	{
-		EntityConfig ec = getConfig(entityType);
+		PropertyClassification ec = getConfig(entityType);
 		string entityName = ec.entityName;
 
 		if (entityName.Equals("PlayerState"))
@@ -260,7 +260,7 @@ public class GameNetworkLogic : gameListener
 
 		GameObject go = getGO(id);
 
-		EntityConfig ec = p.pc;
+		PropertyClassification ec = p.pc;
 		string entityName = ec.entityName;
 
 		if (entityName.Equals("PlayerState"))
