@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The client's decoding, as Networking joins it (GameInstance from the first message, nextFrame for each later
+// one, listeners on its events), against the server stand-in's own bytes.
+public class ProtocolTests
+{
+	World world = new World();
+	Connection connection;
+	GameInstance game;
+	List<string> events = new List<string>();
+
+	public ProtocolTests()
+	{
+		connection = world.Connect();
+		game = new GameInstance(new GameObject("Entities").transform, Reader(EntityDef.Definitions()), null);
+		game.OnEntitySpawn += (id, type, p) => events.Add("spawn " + p.pc.entityName + " " + id);
+		game.OnEntityUpdate += (id, p) => events.Add("update " + p.pc.entityName + " " + id);
+		game.OnEntityDespawn += (id, p) => events.Add("despawn " + p.pc.entityName + " " + id);
+	}
+
+	static BinaryReader Reader(byte[] message) { return new BinaryReader(new MemoryStream(message)); }
+
+	void NextFrame() { game.nextFrame(Reader(connection.Frame(world.entities.Values))); }
+
+	Properties Only(string type) { return game.entities.Values.Single(p => p.pc.entityName == type); }
+
+	[Fact]
+	public void DefinitionsGiveEveryEntityItsPropertiesAndDefaults()
+	{
+		Dictionary<string, string> expected = new Dictionary<string, string> {
+			{ "PlayerState", "score playing myID" }, { "GameState", "radius" },
+			{ "Tank", "position radius skin name isDead size angle barrelAngle" },
+			{ "BotTank", "position radius skin name isDead size angle barrelAngle" },
+			{ "Bullet", "position velocity skin radius isDisabled ownerID spawnFrame" },
+			{ "Absorber", "position hits radius" }, { "Food", "position radius" },
+			{ "Leaderboard", string.Join(" ", Enumerable.Range(0, 10).Select(i => "name" + i).Concat(Enumerable.Range(0, 10).Select(i => "value" + i))) } };
+		Assert.Equal(expected.Keys, game.configMap.Keys);
+		foreach (KeyValuePair<string, string> e in expected)
+			Assert.Equal(e.Value, string.Join(" ", game.configMap[e.Key].propertyNames));
+
+		Properties state = new Properties(game.getConfig("PlayerState"));
+		Assert.Equal(-1, state.getInt("myID"));
+		Assert.False(state.getBoolean("playing"));
+		Properties bullet = new Properties(game.getConfig("Bullet"));
+		Assert.Equal(0, bullet.getShort("ownerID"));
+		Assert.Equal(0, bullet.getByte("skin"));
+		Assert.Equal(new Vector2(0, 0), bullet.getVector2("velocity"));
+	}
+
+	[Fact]
+	public void FramesSpawnChangeAndDespawnEntities()
+	{
+		NextFrame();
+		Assert.Equal(30f, Only("GameState").getFloat("radius"));
+		Assert.Equal(20, game.entities.Values.Count(p => p.pc.entityName == "Food"));
+		Assert.Equal("Bot", Only("BotTank").getString("name"));
+
+		Entity tank = world.Add("Tank");
+		tank["name"] = "Ann";
+		tank["radius"] = 1.5f;
+		tank.position = new Vector2(3, -4);
+		NextFrame();
+		Properties p = game.getEntity(tank.id);
+		Assert.Equal(new Vector2(3, -4), p.getVector2("position"));
+		Assert.Equal(1.5f, p.getFloat("radius"));
+
+		tank["radius"] = 0.25f;
+		tank["name"] = "Bob";
+		tank.position = new Vector2(3, 7.5f);
+		tank["isDead"] = true;
+		events.Clear();
+		NextFrame();
+		Assert.Contains("update Tank " + tank.id, events);
+		Assert.Equal(0.25f, p.getFloat("radius"));
+		Assert.Equal("Bob", p.getString("name"));
+		Assert.Equal(new Vector2(3, 7.5f), p.getVector2("position"));
+		Assert.True(p.getBoolean("isDead"));
+
+		world.entities.Remove(tank.id);
+		NextFrame();
+		Assert.Contains("despawn Tank " + tank.id, events);
+		Assert.Null(game.getEntity(tank.id));
+	}
+
+	[Theory]
+	[InlineData(3)]
+	[InlineData(7)]
+	[InlineData(15)]
+	[InlineData(31)]
+	[InlineData(32)]
+	public void CompactIntsRoundTripAtEveryWidth(int width)
+	{
+		int[] values = { 0, 1, -1, -2, (1 << (width - 1)) - 1, -(1 << (width - 1)) };
+		BitWriter w = new BitWriter();
+		foreach (int v in values)
+			w.WriteInt(v, width);
+		byte[] message = w.ToMessage();
+		BitBuffer bb = new BitBuffer(new BinaryReader(new MemoryStream(message, 4, message.Length - 4)));
+		foreach (int v in values)
+			Assert.Equal(v, bb.readInt(width));
+	}
+
+	[Fact]
+	public void SpawnMessageCreatesTheTankThenNamesItInMyID()
+	{
+		NextFrame();
+		world.Receive(connection, NetworkingUtility.bytesFromParams(Networking.s_reset, "Ann"));
+		List<int> order = new List<int>();
+		game.OnEntitySpawn += (id, type, p) => order.Add(id);
+		game.OnEntityUpdate += (id, p) => order.Add(id);
+		NextFrame();
+
+		Properties state = Only("PlayerState");
+		int myID = state.getInt("myID");
+		Assert.True(state.getBoolean("playing"));
+		Assert.Equal("Ann", game.getEntity(myID).getString("name"));
+		Assert.Equal("Tank", game.getEntity(myID).pc.entityName);
+		int stateID = game.entities.Single(e => e.Value == state).Key;
+		Assert.InRange(order.IndexOf(myID), 0, order.IndexOf(stateID) - 1);
+	}
+}
