@@ -26,6 +26,7 @@ public class GameNetworkLogic : gameListener
 	public void Start()
 	{
 		instance = this;
+		StartCoroutine(positionSender());
 	}
 
 	public void attachToGO(GameObject go, Properties p)
@@ -213,6 +214,8 @@ public class GameNetworkLogic : gameListener
 				ConstsSounds.instance.playShootSound(go.transform, 0.2f);
 			}
 			spawnedBullet.spawnFrame = spawnFrame;
+			spawnedBullet.adjustedPos = go.transform.position;
+			spawnedBullet.timeSinceSpawn = 0;
 
 			// A bullet whose owner is not known yet keeps its previous initialPos.
 			if (gameObjects.TryGetValue(ownerID, out GameObject owner))

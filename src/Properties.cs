@@ -445,7 +445,7 @@ public class Properties {
 				v = new byte2DArray ();
 				v.data = new byte[s1, s2];
 				for (int I = 0; I < s1 * s2; I++){
-					v.data [I / s1, I % s1] = (byte)bb.getByte ();
+					v.data [I % s1, I / s1] = (byte)bb.getByte ();
 				}
 			}
 			return v;
@@ -483,7 +483,7 @@ public class Properties {
 				v = new short2DArray ();
 				v.data = new ushort[s1, s2];
 				for (int I = 0; I < s1 * s2; I++){
-					v.data [I / s1, I % s1] = (ushort)bb.getShort ();
+					v.data [I % s1, I / s1] = (ushort)bb.getShort ();
 				}
 			}
 			return v;

@@ -19,6 +19,7 @@ public class SocialLinkManager : MonoBehaviour {
 
     public void onAdblockCheck(int b) {
         bool adblockEnabled = b == 0;
+        PlayerPrefsHandler.setHasUnlocked(!adblockEnabled);
     }
 
     public void openAndroid(string androidPackageName) {
