@@ -24,6 +24,12 @@ public class ProtocolTests
 
 	static BinaryReader Reader(byte[] message) { return new BinaryReader(new MemoryStream(message)); }
 
+	static BitBuffer Bits(BitWriter w)
+	{
+		byte[] message = w.ToMessage();
+		return new BitBuffer(new BinaryReader(new MemoryStream(message, 4, message.Length - 4)));
+	}
+
 	void NextFrame() { game.nextFrame(Reader(connection.Frame(world.entities.Values))); }
 
 	Properties Only(string type) { return game.entities.Values.Single(p => p.pc.entityName == type); }
@@ -98,10 +104,27 @@ public class ProtocolTests
 		BitWriter w = new BitWriter();
 		foreach (int v in values)
 			w.WriteInt(v, width);
-		byte[] message = w.ToMessage();
-		BitBuffer bb = new BitBuffer(new BinaryReader(new MemoryStream(message, 4, message.Length - 4)));
+		BitBuffer bb = Bits(w);
 		foreach (int v in values)
 			Assert.Equal(v, bb.readInt(width));
+	}
+
+	[Fact]
+	public void TwoDimensionalArraysFillXFirstWhenNotSquare()
+	{
+		BitWriter w = new BitWriter();
+		foreach (int bits in new[] { 8, 16 })
+		{
+			w.WriteInt(3, 32);
+			w.WriteInt(2, 32);
+			for (int i = 0; i < 6; i++)
+				w.WriteBits(10 + i, bits);
+		}
+		BitBuffer bb = Bits(w);
+		byte2DArray bytes = (byte2DArray)Properties.getValue(Properties.BYTE2DARRAY, bb, 0);
+		short2DArray shorts = (short2DArray)Properties.getValue(Properties.SHORT2DARRAY, bb, 0);
+		Assert.Equal(10 + 1 + 3, bytes.data[1, 1]);
+		Assert.Equal(10 + 2 + 3, shorts.data[2, 1]);
 	}
 
 	[Fact]

@@ -121,4 +121,185 @@ public class SceneTests
 			Assert.Equal(3, game.Count(": fire"));
 		}
 	}
+
+	[Fact]
+	public void FoodWithinReachIsEatenAndTheScoreRollsUp()
+	{
+		using (Game game = new Game())
+		{
+			game.Play();
+			game.scene.Touch(0, 300, 300);
+			Entity food;
+			lock (game.server.world.sync)
+			{
+				food = game.server.world.Add("Food");
+				food.position = PlayerController.instance.transform.position;
+				food["radius"] = 0.2f;
+			}
+			game.Until(() => game.Count(": eat " + food.id) > 0);
+			game.Until(() => !GameNetworkLogic.instance.gameObjects.ContainsKey(food.id));
+			Assert.False(game.server.world.entities.ContainsKey(food.id));
+			game.Until(() => Game.TextOf("Score") == "1");
+		}
+	}
+
+	[Fact]
+	public void AFreeSkinIsStoredAndShownALockedOneWaitsForAShare()
+	{
+		using (Game game = new Game())
+		{
+			game.Connect();
+			game.scene.Click("Skin1");
+			Tank ours = game.Play();
+			game.scene.Touch(0, 300, 300);
+			game.scene.Touch(0, 400, 300);
+			game.Until(() => PlayerPrefsHandler.getCurrentSkin() == 1);
+			Assert.Equal("skin1", ours.renderer.Find("body/tankSkin").GetComponent<SpriteRenderer>().sprite.name);
+			game.Kill();
+			Assert.Equal("skin1", GameObject.Find("TankPreview").GetComponent<Image>().sprite.name);
+
+			game.scene.Click("Skin4");
+			Assert.Contains("Skin4 is blocked", game.Output);
+			game.scene.Click("facebookShareInent");
+			Assert.Contains("Skins Enabled", Game.TextOf("Adblock"));
+			game.scene.Click("Skin4");
+			game.Until(() => PlayerPrefsHandler.getCurrentSkin() == 4);
+			Assert.Equal("skin4", GameObject.Find("TankPreview").GetComponent<Image>().sprite.name);
+		}
+	}
+
+	[Fact]
+	public void AnAdblockerLocksTheSkinsAgain()
+	{
+		using (Game game = new Game("HAS_UNLOCKED\t1\nSKIN\t4\n"))
+		{
+			game.Connect();
+			SocialLinkManager.instance.onAdblockCheck(0);
+			Assert.Equal("Disable Adblock for Skins", Game.TextOf("Adblock"));
+			game.scene.Click("Skin5");
+			Assert.Contains("Skin5 is blocked", game.Output);
+			SocialLinkManager.instance.onAdblockCheck(1);
+			Assert.Equal("Skins Enabled", Game.TextOf("Adblock"));
+			Assert.False(GameObject.Find("Skin5").transform.Find("Blocker").gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void RemoveAdsIsAnsweredUnpaidUntilTheStoreCompletesIt()
+	{
+		using (Game game = new Game())
+		{
+			game.Until(() => Game.TextOf("RemoveAds") == "(placeholder price)");
+			game.scene.Click("RemoveAds");
+			game.Wait(0.1f);
+			Assert.Contains("Analytics event: PURCHASE_NO_ADS", game.Output);
+			Assert.Contains("not paid", game.Output);
+			Assert.True(Game.Shown("RemoveAds"));
+			Assert.False(PlayerPrefsHandler.getHasUnlocked());
+
+			UnityPurchasing.CompletePurchase(Purchasing.REMOVE_ADS);
+			Assert.False(Game.Shown("RemoveAds"));
+			Assert.True(PlayerPrefsHandler.getHasUnlocked());
+		}
+	}
+
+	[Fact]
+	public void EveryThirdPlayShowsAnAdUnlessUnlocked()
+	{
+		using (Game game = new Game("HAS_SEEN_TUTORIAL\t1\nADS_WATCHED\t2\n"))
+		{
+			game.Play();
+			Assert.DoesNotContain("Ad shown", game.Output);
+			game.Kill();
+			game.scene.Click("Play");
+			Assert.Contains("Ad shown", game.Output);
+			Assert.Contains("Analytics event: WATCH_AD", game.Output);
+			game.Until(() => GameNetworkLogic.playing);
+		}
+		using (Game game = new Game("HAS_SEEN_TUTORIAL\t1\nADS_WATCHED\t3\nHAS_UNLOCKED\t1\n"))
+		{
+			game.Play();
+			Assert.DoesNotContain("Ad shown", game.Output);
+		}
+	}
+
+	[Fact]
+	public void MuteSilencesEffectsAndMusicAndTheMusicFollowsThePlay()
+	{
+		using (Game game = new Game())
+		{
+			game.Connect();
+			Assert.Contains("Sound: menuMusic", game.Output);
+			game.Play();
+			game.scene.Touch(0, 300, 300);
+			game.Until(() => game.Count("Sound: inGameMusic") == 1 && game.Count("Sound: shoot") > 0);
+
+			game.scene.Click("Mute");
+			Assert.False(PlayerPrefsHandler.getIsSoundEnabled());
+			Assert.Equal("muted", GameObject.Find("Mute").GetComponent<Image>().sprite.name);
+			int sounds = game.Count("Sound: ");
+			game.Until(() => game.Count(": fire") >= 2);
+			game.Wait(0.3f);
+			Assert.Equal(sounds, game.Count("Sound: "));
+			Assert.Equal(0, MusicManager.instance.GetComponent<AudioSource>().volume);
+
+			game.scene.Click("Mute");
+			Assert.True(PlayerPrefsHandler.getIsSoundEnabled());
+			game.Until(() => game.Count("Sound: shoot") > 1);
+		}
+	}
+
+	[Fact]
+	public void EachLinkOpensItsUrlAndSendsItsEvent()
+	{
+		using (Game game = new Game())
+		{
+			Engine.Frame();
+			string[][] links = {
+				new[] { "openWebsiteIntent", "http://studio.example", "WEBSITE" },
+				new[] { "openAndroidIntent", "market://details?id=", "ANDROID_APP_INTENT" },
+				new[] { "openShipWreckedIntent", "market://details?id=", "SHIP_WRECKED OPEN_INTENT=SHIP_WRECKED" },
+				new[] { "openWizardRoyaleIntent", "market://details?id=", "WIZARD_ROYALE OPEN_INTENT=WIZARD_ROYALE" },
+				new[] { "openWarInIntent", "market://details?id=", "WARIN_SPACE OPEN_INTENT=WARIN_SPACE" },
+				new[] { "openRedditIntent", "https://www.reddit.com/", "REDDIT" },
+				new[] { "openDiscordIntent", "https://discord.gg/", "DISCORD" },
+				new[] { "openFacebookIntent", "fb://page/", "FACEBOOK" },
+				new[] { "facebookShareInent", "https://www.facebook.com/sharer/", "SHARED" } };
+			foreach (string[] link in links)
+			{
+				int opened = game.Count("Open URL: " + link[1]);
+				game.scene.Click(link[0]);
+				Assert.Equal(opened + 1, game.Count("Open URL: " + link[1]));
+				Assert.EndsWith("Analytics event: " + link[2], game.Output.TrimEnd());
+			}
+		}
+	}
+
+	[Fact]
+	public void TheMenuBarrelTurnsTowardTheMouse()
+	{
+		using (Game game = new Game())
+		{
+			game.scene.Run("mouse 1280 360");
+			Transform barrel = GameObject.Find("BarrelPreview").transform;
+			game.Until(() => Math.Abs(barrel.eulerAngles.z - 90) < 0.01f);
+			game.scene.Run("mouse 640 0");
+			game.Until(() => Math.Abs(barrel.eulerAngles.z) < 0.01f || Math.Abs(barrel.eulerAngles.z - 360) < 0.01f);
+		}
+	}
+
+	[Fact]
+	public void TheLeaderboardListsTheTanksAndOurLine()
+	{
+		using (Game game = new Game())
+		{
+			game.Play("Ann");
+			lock (game.server.world.sync)
+				game.Ours().tank["size"] = 5f;
+			game.Until(() => Game.TextOf("Item0") == "Ann : 5");
+			Assert.Equal("Bot : 1", Game.TextOf("Item1"));
+			Assert.Equal(" : 0", Game.TextOf("Item2"));
+			Assert.Equal("Ann : 5", Game.TextOf("Us"));
+		}
+	}
 }
