@@ -37,7 +37,7 @@ namespace UnityEngine
 
 		public AudioClip clip;
 		public float volume = 1;
-		public bool isPlaying { get; private set; }
+		bool isPlaying;
 
 		// Advances with game time while the clip plays.
 		public float time

@@ -63,8 +63,6 @@ namespace UnityEngine
 		public Vector2 center { get { return new Vector2(x + width / 2, y + height / 2); } }
 
 		public bool Contains(Vector3 p) { return p.x >= x && p.x < x + width && p.y >= y && p.y < y + height; }
-
-		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "{0:F0}x{1:F0}", width, height); }
 	}
 
 	public struct Color

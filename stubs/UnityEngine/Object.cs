@@ -153,10 +153,6 @@ namespace UnityEngine
 
 		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 
-		public string tag { get { return gameObject.tag; } }
-
-		public bool CompareTag(string t) { return gameObject.CompareTag(t); }
-
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 
 		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
@@ -221,7 +217,7 @@ namespace UnityEngine
 			set { localPosition = parent == null ? value : value - parent.position; }
 		}
 
-		public Transform parent { get { return parentTransform; } set { SetParent(value); } }
+		public Transform parent { get { return parentTransform; } }
 
 		internal void Adopt(Transform p)
 		{
