@@ -47,6 +47,7 @@ public class BitBuffer
             {
 				cur = input.ReadByte();
             }
+			else input.BaseStream.Position++; //past the end, so position() counts the last byte as read
 			bitPos = 0;
 		}
 		return bit;

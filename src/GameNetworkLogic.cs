@@ -67,8 +67,8 @@ public class GameNetworkLogic : gameListener
 			// first.
 			PlayerController.instance.setInitialPos(tank.pos);
 
-			// attached is never reset, so only the first tank found gets the camera and
-			// controller.
+			// attached is reset only by a disconnect, so only the first tank found on a
+			// connection gets the camera and controller.
 			if (newGO != null && !attached)
 			{
 				attachToGO(newGO, p);
@@ -332,6 +332,30 @@ public class GameNetworkLogic : gameListener
 		gameObjects.Remove(id);
 
 		destroyEntity(go);
+	}
+
+	/// <summary>
+	/// Forgets the old world, so the next connection builds a fresh one and the menu comes back.
+	/// </summary>
+	public override void OnDisconnected()
+	{
+		if (attached)
+		{
+			camera.SetParent(null);
+			camera.position = new Vector3(0, 0, camera.position.z);
+			foreach (entitySmoothingScript s in playerController.tank.GetComponentsInChildren<entitySmoothingScript>())
+				s.enabled = true;
+		}
+
+		foreach (GameObject go in gameObjects.Values)
+			destroyEntity(go);
+		gameObjects.Clear();
+		myID = -1;
+		attached = false;
+		playing = false;
+
+		if (OnLocalStateChange != null)
+			OnLocalStateChange();
 	}
 
 	/// <summary>

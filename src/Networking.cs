@@ -227,6 +227,7 @@ public class Networking : MonoBehaviour
                         connected = false;
                         oldConnected = false;
 
+                        listener.OnDisconnected();
                         if (ConnectedStatus != null)
                         {
                             ConnectedStatus(false);

@@ -426,7 +426,7 @@ public class Properties {
 					v.latestChanges.Clear ();
 					int bytesWrittenPos = bb.readInt(32); //get the amount of data written
 					int remainingWhenTerminates = bb.remaining() - bytesWrittenPos; //mark the position where the loop is supposed to terminate
-					int log2ArrayCount = (int)BitBuffer.log2(v.data.GetLength(0)*v.data.GetLength(1)); //get the number of bits necessary to specify a 2D array position
+					int log2ArrayCount = (int)Math.Ceiling(BitBuffer.log2(v.data.GetLength(0)*v.data.GetLength(1))); //get the number of bits necessary to specify a 2D array position
 					while (bb.remaining() > remainingWhenTerminates) { //if it is data thats still left (indicating no end marker)
 						int block = bb.getInt(log2ArrayCount); //get the position in the 2D array
 						int x = block % v.data.GetLength (0); //X is based on the length of the first dimension
@@ -464,7 +464,7 @@ public class Properties {
 				v.latestChanges.Clear ();
 				int bytesWrittenPos = bb.readInt(32); //get the amount of data written
 				int remainingWhenTerminates = bb.remaining() - bytesWrittenPos; //mark the position where the loop is supposed to terminate
-				int log2ArrayCount = (int)BitBuffer.log2(v.data.GetLength(0)*v.data.GetLength(1)); //get the number of bits necessary to specify a 2D array position
+				int log2ArrayCount = (int)Math.Ceiling(BitBuffer.log2(v.data.GetLength(0)*v.data.GetLength(1))); //get the number of bits necessary to specify a 2D array position
 				while (bb.remaining() > remainingWhenTerminates) { //if it is data thats still left (indicating no end marker)
 					int block = bb.getInt(log2ArrayCount); //get the position in the 2D array
 					int x = block % v.data.GetLength (0); //X is based on the length of the first dimension
@@ -506,7 +506,7 @@ public class Properties {
 				v = (sparseByte3DArray)val;
 				int bytesWrittenPos = bb.readInt(32); //get the amount of data written
 				int remainingWhenTerminates = bb.remaining() - bytesWrittenPos; //mark the position where the loop is supposed to terminate
-				int log2ArrayCount = (int)BitBuffer.log2(v.info.data.GetLength(0)*v.info.data.GetLength(1)*v.info.data.GetLength(2)); //get the number of bits necessary to specify a 3D array position 
+				int log2ArrayCount = (int)Math.Ceiling(BitBuffer.log2(v.info.data.GetLength(0)*v.info.data.GetLength(1)*v.info.data.GetLength(2))); //get the number of bits necessary to specify a 3D array position 
 				while (bb.remaining() > remainingWhenTerminates) { //if it is data thats still left (indicating no end marker)
 					int block = bb.getInt(log2ArrayCount); //get the position in the 3D array
 					int x = block % v.info.data.GetLength (0); //X is based on the length of the first dimension

@@ -34,7 +34,14 @@ public class Server
 	public void Stop()
 	{
 		stop.Cancel();
-		listener.Close();
+		try
+		{
+			listener.Close();
+		}
+		catch (ObjectDisposedException)
+		{
+			// A connection that the stop closed first; the listener is closed all the same.
+		}
 	}
 
 	async Task Accept()

@@ -1,6 +1,7 @@
 // Part of the game server stand-in: one world with plain rules and nothing more. GameState radius 30, about 20
 // Food, one Absorber, one BotTank circling the centre, one Leaderboard, and per connection a PlayerState and a
-// Tank. Bullets fly for 2 s; the only physics is the distance check of a bullet against tanks and the Absorber.
+// Tank, dead at the centre until it spawns. Bullets fly for 2 s; the only physics is the distance check of a bullet
+// against tanks and the Absorber.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,6 +70,9 @@ public class World
 		Connection c = new Connection { number = ++connections };
 		c.playerState = Add("PlayerState");
 		c.playerState.viewer = c;
+		c.tank = Add("Tank");
+		c.tank["isDead"] = true;
+		c.playerState["myID"] = c.tank.id;
 		return c;
 	}
 
@@ -135,8 +139,6 @@ public class World
 
 	void Spawn(Connection c, string name)
 	{
-		if (c.tank == null)
-			c.tank = Add("Tank");
 		c.tank["name"] = name;
 		c.tank["skin"] = c.skin;
 		c.tank["isDead"] = false;
@@ -145,7 +147,6 @@ public class World
 		c.tank.position = RandomPoint(10);
 		c.playerState["score"] = 0f;
 		c.playerState["playing"] = true;
-		c.playerState["myID"] = c.tank.id;
 	}
 
 	static bool Alive(Entity tank) { return tank != null && !(bool)tank["isDead"]; }

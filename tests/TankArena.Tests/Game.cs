@@ -18,7 +18,7 @@ using Xunit;
 /// </summary>
 public sealed class Game : IDisposable
 {
-	public readonly Server server;
+	public Server server;
 	public readonly Scene scene;
 	readonly TextWriter console = Console.Out;
 	readonly StringWriter output = new StringWriter();
@@ -29,10 +29,11 @@ public sealed class Game : IDisposable
 		File.WriteAllText(prefs, prefsText);
 		PlayerPrefs.path = prefs;
 		Engine.Quit();
-		// Unity starts each run with fresh statics; these would still hold an earlier scene's subscribers and input.
+		// Unity starts each run with fresh statics; these would still hold an earlier scene's subscribers, objects and
+		// input.
 		foreach (Type t in typeof(Networking).Assembly.GetTypes())
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				if (typeof(Delegate).IsAssignableFrom(f.FieldType))
+				if (typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
 					f.SetValue(null, null);
 		GameNetworkLogic.playing = false;
 		JoystickController.CurrentControls.Clear();
@@ -74,7 +75,11 @@ public sealed class Game : IDisposable
 
 	public static string TextOf(string name) { return GameObject.Find(name).GetComponentInChildren<Text>().text; }
 
-	public void Connect() { Until(() => Shown("Play") && GameObject.Find("Play").GetComponent<Button>().interactable); }
+	/// <summary>Until Play is on and the world's first frame is in (Play turns on before it comes).</summary>
+	public void Connect()
+	{
+		Until(() => Shown("Play") && GameObject.Find("Play").GetComponent<Button>().interactable && GameNetworkLogic.instance.gameObjects.Count > 0);
+	}
 
 	/// <summary>Name, Play, the tutorial when it shows, until our tank plays and has started.</summary>
 	public Tank Play(string name = "Ann")
@@ -89,10 +94,10 @@ public sealed class Game : IDisposable
 		return PlayerController.instance.tank.GetComponent<Tank>();
 	}
 
-	/// <summary>Our tank and its PlayerState on the server.</summary>
+	/// <summary>Our tank and its PlayerState on the server: the one playing, as every connection has a tank.</summary>
 	public (Entity tank, Entity state) Ours()
 	{
-		Entity state = server.world.entities.Values.First(e => e.def.name == "PlayerState" && (int)e["myID"] >= 0);
+		Entity state = server.world.entities.Values.First(e => e.def.name == "PlayerState" && (bool)e["playing"]);
 		return (server.world.entities[(int)state["myID"]], state);
 	}
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -127,22 +128,90 @@ public class ProtocolTests
 		Assert.Equal(10 + 2 + 3, shorts.data[2, 1]);
 	}
 
-	[Fact]
-	public void SpawnMessageCreatesTheTankThenNamesItInMyID()
+	static Properties Decoded(byte[] types, byte[] bitsNeeded)
 	{
-		NextFrame();
-		world.Receive(connection, NetworkingUtility.bytesFromParams(Networking.s_reset, "Ann"));
+		string[] names = types.Select((t, i) => "p" + i).ToArray();
+		return new Properties(new PropertyClassification(0, types, bitsNeeded, names, "Map", new object[types.Length]));
+	}
+
+	static void FreshGrid(BitWriter w, int width, int height)
+	{
+		w.WriteBit(true);
+		w.WriteInt(width, 32);
+		w.WriteInt(height, 32);
+		for (int i = 0; i < width * height; i++)
+			w.WriteBits(0, 8);
+	}
+
+	[Fact]
+	public void A2DArrayDeltaReachesEveryCellAndLeavesTheNextFieldInStep()
+	{
+		Properties p = Decoded(new[] { Properties.BYTE2DARRAY, Properties.INT }, new byte[] { 0, 32 });
+		BitWriter w = new BitWriter();
+		FreshGrid(w, 3, 2);
+		w.WriteBit(false);
+		p.applyBitDeltas(Bits(w));
+
+		// Six cells take 3 bits to name.
+		w = new BitWriter();
+		w.WriteBit(true);
+		w.WriteInt(2 * (3 + 8), 32);
+		w.WriteBits(5, 3);
+		w.WriteBits(99, 8);
+		w.WriteBits(1, 3);
+		w.WriteBits(7, 8);
+		w.WriteBit(true);
+		w.WriteInt(42, 32);
+		p.applyBitDeltas(Bits(w));
+		Assert.Equal(99, p.getByte2DArray("p0").data[2, 1]);
+		Assert.Equal(7, p.getByte2DArray("p0").data[1, 0]);
+		Assert.Equal(42, p.getInt("p1"));
+	}
+
+	[Fact]
+	public void A2DArrayDeltaEndingOnTheMessagesLastBitReturns()
+	{
+		Properties p = Decoded(new[] { Properties.BOOLEAN, Properties.BYTE2DARRAY }, new byte[] { 0, 0 });
+		BitWriter w = new BitWriter();
+		w.WriteBit(false);
+		FreshGrid(w, 4, 4);
+		p.applyBitDeltas(Bits(w));
+
+		// The unchanged flag, the grid's changed bit, the delta's length and one cell fill three whole bytes.
+		w = new BitWriter();
+		w.WriteBit(false);
+		w.WriteBit(true);
+		w.WriteInt(4 + 8, 32);
+		w.WriteBits(15, 4);
+		w.WriteBits(200, 8);
+		Assert.Equal(3 + 4, w.ToMessage().Length);
+		BitBuffer bb = Bits(w);
+		Assert.True(Task.Run(() => p.applyBitDeltas(bb)).Wait(5000), "the delta never returned");
+		Assert.Equal(200, p.getByte2DArray("p1").data[3, 3]);
+	}
+
+	[Fact]
+	public void TheConnectionsTankIsNamedInMyIDFromTheStartAndTheSpawnRevivesIt()
+	{
 		List<int> order = new List<int>();
 		game.OnEntitySpawn += (id, type, p) => order.Add(id);
-		game.OnEntityUpdate += (id, p) => order.Add(id);
 		NextFrame();
-
 		Properties state = Only("PlayerState");
 		int myID = state.getInt("myID");
-		Assert.True(state.getBoolean("playing"));
-		Assert.Equal("Ann", game.getEntity(myID).getString("name"));
-		Assert.Equal("Tank", game.getEntity(myID).pc.entityName);
+		Properties tank = game.getEntity(myID);
+		Assert.Equal("Tank", tank.pc.entityName);
+		Assert.True(tank.getBoolean("isDead"));
+		Assert.Equal(new Vector2(0, 0), tank.getVector2("position"));
+		Assert.False(state.getBoolean("playing"));
 		int stateID = game.entities.Single(e => e.Value == state).Key;
 		Assert.InRange(order.IndexOf(myID), 0, order.IndexOf(stateID) - 1);
+
+		world.Receive(connection, NetworkingUtility.bytesFromParams(Networking.s_reset, "Ann"));
+		NextFrame();
+		Assert.Equal(myID, state.getInt("myID"));
+		Assert.True(state.getBoolean("playing"));
+		Assert.Same(tank, game.getEntity(myID));
+		Assert.False(tank.getBoolean("isDead"));
+		Assert.Equal("Ann", tank.getString("name"));
 	}
 }

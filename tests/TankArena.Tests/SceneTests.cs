@@ -45,6 +45,7 @@ public class SceneTests
 			Tank ours = PlayerController.instance.tank.GetComponent<Tank>();
 			Assert.Equal("Ann", ours.name);
 			Assert.Same(ours.transform, GameNetworkLogic.instance.camera.parent);
+			Assert.Equal((Vector2)ours.transform.position, (Vector2)GameNetworkLogic.instance.camera.position);
 
 			// Untouched, the tank's position still goes out every 0.2 s.
 			int moves = game.Count(": move");
@@ -56,6 +57,44 @@ public class SceneTests
 			game.scene.Click("Play");
 			Assert.False(Game.Shown("Tutorial"));
 			game.Until(() => GameNetworkLogic.playing);
+		}
+	}
+
+	[Fact]
+	public void AReturningPlayerPlaysAtOnce()
+	{
+		using (Game game = new Game("HAS_SEEN_TUTORIAL\t1\nNAME\tAnn\n"))
+		{
+			game.Connect();
+			game.scene.Click("Play");
+			game.Until(() => GameNetworkLogic.playing && PlayerController.instance.tank != null);
+			Assert.True(Game.Shown("InGameWindow"));
+			game.Until(() => Enumerable.Range(0, 10).Any(i => Game.TextOf("Item" + i) == "Ann : 1"));
+		}
+	}
+
+	[Fact]
+	public void TheGameComesBackFromAServerRestartAndPlaysOn()
+	{
+		using (Game game = new Game())
+		{
+			game.Play();
+			game.server.Stop();
+			game.Until(() => Game.Shown("PregameWindow") && Game.TextOf("Play") == "Connecting...");
+			game.server = new Server(Networking.instance.port);
+			game.server.world.botFiresEvery = float.MaxValue;
+			game.server.Start();
+			game.Connect();
+			int food = game.server.world.entities.Values.Count(e => e.def.name == "Food");
+			Assert.Equal(food, Consts.instance.Entities.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf && t.gameObject.CompareTag("Food")));
+
+			Tank ours = game.Play();
+			Assert.Same(PlayerController.instance.transform, ours.transform.parent);
+			Assert.Same(ours.transform, GameNetworkLogic.instance.camera.parent);
+			float start = PlayerController.instance.transform.position.x;
+			game.scene.Touch(0, 300, 300);
+			game.scene.Touch(0, 400, 300);
+			game.Until(() => game.Ours().tank.position.x > start + 1);
 		}
 	}
 
@@ -150,10 +189,11 @@ public class SceneTests
 		{
 			game.Connect();
 			game.scene.Click("Skin1");
-			Tank ours = game.Play();
-			game.scene.Touch(0, 300, 300);
-			game.scene.Touch(0, 400, 300);
 			game.Until(() => PlayerPrefsHandler.getCurrentSkin() == 1);
+			Assert.Equal("selected", GameObject.Find("Skin1").transform.Find("SkinButton").GetComponent<Image>().sprite.name);
+			Assert.Equal("unselected", GameObject.Find("Skin0").transform.Find("SkinButton").GetComponent<Image>().sprite.name);
+			Assert.Equal("skin1", GameObject.Find("TankPreview").GetComponent<Image>().sprite.name);
+			Tank ours = game.Play();
 			Assert.Equal("skin1", ours.renderer.Find("body/tankSkin").GetComponent<SpriteRenderer>().sprite.name);
 			game.Kill();
 			Assert.Equal("skin1", GameObject.Find("TankPreview").GetComponent<Image>().sprite.name);
@@ -270,7 +310,7 @@ public class SceneTests
 				int opened = game.Count("Open URL: " + link[1]);
 				game.scene.Click(link[0]);
 				Assert.Equal(opened + 1, game.Count("Open URL: " + link[1]));
-				Assert.EndsWith("Analytics event: " + link[2], game.Output.TrimEnd());
+				Assert.Equal("Analytics event: " + link[2], game.Output.Split('\n').Last(l => l.StartsWith("Analytics event: ")).TrimEnd());
 			}
 		}
 	}
