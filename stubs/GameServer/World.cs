@@ -79,8 +79,7 @@ public class World
 	public void Disconnect(Connection c)
 	{
 		entities.Remove(c.playerState.id);
-		if (c.tank != null)
-			entities.Remove(c.tank.id);
+		entities.Remove(c.tank.id);
 	}
 
 	/// <summary>Applies one client message; returns it in words for the log.</summary>
@@ -130,8 +129,7 @@ public class World
 		if (id == Networking.s_selectSkin)
 		{
 			c.skin = r.ReadByte();
-			if (c.tank != null)
-				c.tank["skin"] = c.skin;
+			c.tank["skin"] = c.skin;
 			return "skin " + c.skin;
 		}
 		return "unknown message " + id;
@@ -149,7 +147,7 @@ public class World
 		c.playerState["playing"] = true;
 	}
 
-	static bool Alive(Entity tank) { return tank != null && !(bool)tank["isDead"]; }
+	static bool Alive(Entity tank) { return !(bool)tank["isDead"]; }
 
 	void Fire(Entity tank)
 	{
