@@ -62,10 +62,9 @@ public class GameNetworkLogic : gameListener
 			myID = newID;
 			GameObject newGO = getGO(myID);
 
-			Tank tank = newGO.GetComponent<Tank>();
-			// Runs before the null check below, so a missing object for the new ID fails here
-			// first.
-			PlayerController.instance.setInitialPos(tank.pos);
+			// A tank that has not spawned yet is attached by OnEntitySpawn when it comes.
+			if (newGO != null)
+				PlayerController.instance.setInitialPos(newGO.GetComponent<Tank>().pos);
 
 			// attached is reset only by a disconnect, so only the first tank found on a
 			// connection gets the camera and controller.
@@ -178,6 +177,11 @@ public class GameNetworkLogic : gameListener
 			gameObjects.Add(id, go);
 			onTankStateChange(go, p, id);
 
+			if (id == myID && !attached)
+			{
+				PlayerController.instance.setInitialPos(spawnedTank.pos);
+				attachToGO(go, p);
+			}
 			return;
 		}
 

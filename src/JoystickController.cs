@@ -95,9 +95,7 @@ public class JoystickController : MonoBehaviour
 			{
 				if (isInElement(Input.GetTouch(i).position))
 				{
-					// Stores the touch index, not its fingerId, so the check above only matches
-					// when the two agree.
-					fingerID = i;
+					fingerID = Input.GetTouch(i).fingerId;
 					break;
 				}
 			}
@@ -110,12 +108,14 @@ public class JoystickController : MonoBehaviour
 
 		if (fingerID != -1 && fingerID != 999)
 		{
-			// Clamps the stored index when touches end, so GetTouch is not called past touchCount.
-			if ((Input.touchCount - 1) < fingerID)
+			// Touch indexes shift when a finger lifts, so the touch is looked up by its fingerId.
+			for (int i = 0; i < touchCount; i++)
 			{
-				fingerID = Input.touchCount - 1;
+				if (Input.GetTouch(i).fingerId == fingerID)
+				{
+					mousePos = Input.GetTouch(i).position;
+				}
 			}
-			mousePos = Input.GetTouch(fingerID).position;
 
 			if (debugObj != null)
 			{
@@ -137,8 +137,7 @@ public class JoystickController : MonoBehaviour
 		Rect rect = getRect();
 
 		// maximum range between inner and outer
-		float maxDistInner = rect.width / 3 *
-							 GetComponentInParent<Canvas>().scaleFactor;
+		float maxDistInner = rect.width / 3;
 
 		Vector2 diff = mousePos - center;
 		// Zeroing first creates the keys on first use.
@@ -178,6 +177,9 @@ public class JoystickController : MonoBehaviour
 	{
 		Vector2 objectPosition = GetComponent<RectTransform>().position;
 		Rect rect = GetComponent<RectTransform>().rect;
+		// The rect is in canvas units; scaled by the canvas it is in screen pixels, as the position is.
+		float scale = GetComponentInParent<Canvas>().scaleFactor;
+		rect = new Rect(rect.x * scale, rect.y * scale, rect.width * scale, rect.height * scale);
 		rect.position += (Vector2)GetComponent<RectTransform>().position;
 		return rect;
 	}

@@ -90,7 +90,7 @@ public class Logic : MonoBehaviour
 		if (!entities.ContainsKey(id))
 			return;
 
-		EntityType e = entities[id].GetComponent<EntityType>();
+		EntityType e = entities[id] != null ? entities[id].GetComponent<EntityType>() : null;
 		// A destroyed object still has a key, so the entry is removed even when it is already
 		// gone.
 		if (entities[id] != null)
@@ -120,8 +120,8 @@ public class Logic : MonoBehaviour
 				Consts.instance.Background.transform.Translate(new Vector3(400, 0, 0));
 			}
 		}
-
-		Consts.instance.Background.transform.position = new Vector3(0, 0, 10);
+		else
+			Consts.instance.Background.transform.position = new Vector3(0, 0, 10);
 	}
 
 	public void toggleVisibility(GameObject go)

@@ -39,8 +39,9 @@ public class MusicManager : MonoBehaviour {
     void startPlayCurrent() {
         src.clip = (inMenu) ? menuMusic : inGameMusic;
         fade = -1f;
+        // A muted start plays silently, so the music is there when the sound is turned on.
         if (!PlayerPrefsHandler.getIsSoundEnabled())
-            return;
+            src.volume = 0f;
         src.Play();
     }
 
@@ -50,7 +51,7 @@ public class MusicManager : MonoBehaviour {
 
     public void Update() {
         if(PlayerPrefsHandler.getIsSoundEnabled()) {
-            src.volume = 1f;
+            src.volume = maxVolume();
             if (fade == 0) {
                 if ((inMenu && src.clip == inGameMusic) || (!inMenu && src.clip == menuMusic)) {
                     fade = 1f;

@@ -85,9 +85,9 @@ public class Networking : MonoBehaviour
             usingSecure = true;
         }
       
-        ips.Add("ws://127.0.0.1:" + port);
+        ips.Add((usingSecure ? "wss://" : "ws://") + "127.0.0.1:" + port);
         
-        ips.Add("ws://" + url + ":" + port);
+        ips.Add((usingSecure ? "wss://" : "ws://") + url + ":" + port);
         
     
         // The remote address is started before the local one. Both attempts then run side by side,

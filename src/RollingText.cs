@@ -38,7 +38,7 @@ public class RollingText : MonoBehaviour {
             this.prefix = prefix;
         if (suffix != null)
             this.suffix = suffix;
-        start = startValue;
+        current = start = startValue;
         end = endValue;
         lastTime = Time.fixedTime;
     }

@@ -40,6 +40,10 @@ public class SkinManager : MonoBehaviour {
 
     }
 
+    void OnDestroy() {
+        PlayerPrefsHandler.OnHasUnlockedUpdate -= unlockSkins;
+        PlayerPrefsHandler.OnSkinSelectUpdate -= setSelectedSkin;
+    }
 
     public Sprite getSkin(int val) {
         return skinObjects[val % skinObjects.Count].getSprite();
@@ -60,7 +64,7 @@ public class SkinManager : MonoBehaviour {
     public void setSelectedSkin(int skin) {
         selectedItem = skinObjects[PlayerPrefsHandler.getCurrentSkin()];
         selectedItem.setSelected(selectedSprite);
-        if(lastSelectedItem != null) {
+        if(lastSelectedItem != null && lastSelectedItem != selectedItem) {
             lastSelectedItem.setSelected(unselectedSprite);
         }
 

@@ -25,7 +25,8 @@ public class SocialLinkManager : MonoBehaviour {
     public void openAndroid(string androidPackageName) {
         bool didGoToActivity = false;
         Application.OpenURL("market://details?id=" + androidPackageName);
-        didGoToActivity = true;
+        // Only Android has a store for the market scheme; elsewhere the web store opens.
+        didGoToActivity = Application.platform == RuntimePlatform.Android;
 
         if (!didGoToActivity) {
             Application.OpenURL("https://play.google.com/store/apps/details?id=" + androidPackageName);
@@ -84,7 +85,8 @@ public class SocialLinkManager : MonoBehaviour {
     public void openFacebookIntent() {
         bool didGoToActivity = false;
         Application.OpenURL("fb://page/1755916564649411");
-        didGoToActivity = true;
+        // Only a phone can have the app for the fb scheme; elsewhere the web page opens.
+        didGoToActivity = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
 
         if (!didGoToActivity) {
             Application.OpenURL("https://www.facebook.com/pg/odessatenk.io");

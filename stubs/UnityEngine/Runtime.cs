@@ -99,9 +99,15 @@ namespace UnityEngine
 		}
 	}
 
+	public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
+
 	public static class Application
 	{
-		public static string absoluteURL { get { return string.Empty; } }
+		/// <summary>The address of the page the game runs in: empty, as outside a browser, unless set.</summary>
+		public static string absoluteURL { get; set; } = string.Empty;
+
+		/// <summary>The example runs as a desktop player.</summary>
+		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
 		public static void OpenURL(string url) { Debug.Log("Open URL: " + url); }
 	}

@@ -134,37 +134,73 @@ public class ProtocolTests
 		return new Properties(new PropertyClassification(0, types, bitsNeeded, names, "Map", new object[types.Length]));
 	}
 
-	static void FreshGrid(BitWriter w, int width, int height)
+	static void FreshGrid(BitWriter w, int width, int height, int bits = 8)
 	{
 		w.WriteBit(true);
 		w.WriteInt(width, 32);
 		w.WriteInt(height, 32);
 		for (int i = 0; i < width * height; i++)
-			w.WriteBits(0, 8);
+			w.WriteBits(0, bits);
 	}
 
 	[Fact]
 	public void A2DArrayDeltaReachesEveryCellAndLeavesTheNextFieldInStep()
 	{
-		Properties p = Decoded(new[] { Properties.BYTE2DARRAY, Properties.INT }, new byte[] { 0, 32 });
+		Properties p = Decoded(new[] { Properties.BYTE2DARRAY, Properties.SHORT2DARRAY, Properties.INT }, new byte[] { 0, 0, 32 });
 		BitWriter w = new BitWriter();
 		FreshGrid(w, 3, 2);
+		FreshGrid(w, 3, 2, 16);
 		w.WriteBit(false);
 		p.applyBitDeltas(Bits(w));
 
 		// Six cells take 3 bits to name.
 		w = new BitWriter();
-		w.WriteBit(true);
-		w.WriteInt(2 * (3 + 8), 32);
-		w.WriteBits(5, 3);
-		w.WriteBits(99, 8);
-		w.WriteBits(1, 3);
-		w.WriteBits(7, 8);
+		foreach (int bits in new[] { 8, 16 })
+		{
+			w.WriteBit(true);
+			w.WriteInt(2 * (3 + bits), 32);
+			w.WriteBits(5, 3);
+			w.WriteBits(99, bits);
+			w.WriteBits(1, 3);
+			w.WriteBits(7, bits);
+		}
 		w.WriteBit(true);
 		w.WriteInt(42, 32);
 		p.applyBitDeltas(Bits(w));
 		Assert.Equal(99, p.getByte2DArray("p0").data[2, 1]);
 		Assert.Equal(7, p.getByte2DArray("p0").data[1, 0]);
+		Assert.Equal(99, p.getShort2DArray("p1").data[2, 1]);
+		Assert.Equal(7, p.getShort2DArray("p1").data[1, 0]);
+		Assert.Equal(42, p.getInt("p2"));
+	}
+
+	static void WriteBits(BitWriter w, string bits)
+	{
+		foreach (char c in bits)
+			w.WriteBit(c == '1');
+	}
+
+	[Fact]
+	public void A3DArrayDeltaRemovesTheVoxelItNames()
+	{
+		Properties p = Decoded(new[] { Properties.SPARSEBYTE3DARRAY, Properties.INT }, new byte[] { 0, 32 });
+		// Changed, no palette, sizes 3, 2, 1 (Fibonacci codes), a filled stretch first, one record: block 1 six times,
+		// then the stretch of six; the int unchanged.
+		BitWriter w = new BitWriter();
+		WriteBits(w, "1" + "0" + "0011" + "011" + "11" + "0" + "11" + "00000001" + "10011" + "10011" + "0");
+		p.applyBitDeltas(Bits(w));
+
+		// Six voxels take 3 bits to name.
+		w = new BitWriter();
+		w.WriteBit(true);
+		w.WriteInt(3, 32);
+		WriteBits(w, "101");
+		w.WriteBit(true);
+		w.WriteInt(42, 32);
+		p.applyBitDeltas(Bits(w));
+		bool[,,] exists = p.getSparseByte3DArray("p0").info.exists;
+		Assert.False(exists[2, 1, 0]);
+		Assert.True(exists[2, 0, 0]);
 		Assert.Equal(42, p.getInt("p1"));
 	}
 

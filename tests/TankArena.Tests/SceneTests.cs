@@ -23,6 +23,14 @@ public class SceneTests
 			game.Connect();
 			Assert.Equal("Play", Game.TextOf("Play"));
 		}
+		using (Game game = new Game())
+		{
+			// A page loaded over https may only open secure sockets.
+			Application.absoluteURL = "https://game.example/";
+			Engine.Frame();
+			Application.absoluteURL = string.Empty;
+			Assert.Contains("Attempting connection to game server on wss://localhost:", game.Output);
+		}
 	}
 
 	[Fact]
@@ -57,6 +65,19 @@ public class SceneTests
 			game.scene.Click("Play");
 			Assert.False(Game.Shown("Tutorial"));
 			game.Until(() => GameNetworkLogic.playing);
+
+			// myID names a tank that only comes a few frames later.
+			Entity next;
+			lock (game.server.world.sync)
+			{
+				next = game.server.world.Add("Tank");
+				next.viewer = new Connection();
+				game.Ours().state["myID"] = next.id;
+			}
+			game.Wait(0.3f);
+			lock (game.server.world.sync)
+				next.viewer = null;
+			game.Until(() => GameNetworkLogic.instance.gameObjects.ContainsKey(next.id));
 		}
 	}
 
@@ -128,6 +149,14 @@ public class SceneTests
 			game.Until(() => Math.Abs(ours.barrel.eulerAngles.z - 90) < 0.01f);
 			game.Until(() => Math.Abs((float)game.Ours().tank["barrelAngle"] - Mathf.PI / 2) < 0.001f);
 			Assert.Equal(0, ours.renderer.eulerAngles.z);
+
+			// The driving finger lifts and comes down again: each stick reads its own finger.
+			game.scene.Release(0);
+			game.Wait(0.1f);
+			game.scene.Touch(0, 300, 300);
+			game.scene.Touch(0, 300, 200);
+			game.Until(() => JoystickController.CurrentControls["Vertical"] < -0.99f);
+			Assert.Equal(1, JoystickController.CurrentControls["GunVertical"], 2);
 		}
 	}
 
@@ -270,6 +299,10 @@ public class SceneTests
 		{
 			game.Connect();
 			Assert.Contains("Sound: menuMusic", game.Output);
+			AudioSource music = MusicManager.instance.GetComponent<AudioSource>();
+			for (int i = 0; i < 60; i++)
+				Engine.Frame();
+			Assert.Equal(0.5f, music.volume);
 			game.Play();
 			game.scene.Touch(0, 300, 300);
 			game.Until(() => game.Count("Sound: inGameMusic") == 1 && game.Count("Sound: shoot") > 0);
@@ -281,11 +314,19 @@ public class SceneTests
 			game.Until(() => game.Count(": fire") >= 2);
 			game.Wait(0.3f);
 			Assert.Equal(sounds, game.Count("Sound: "));
-			Assert.Equal(0, MusicManager.instance.GetComponent<AudioSource>().volume);
+			Assert.Equal(0, music.volume);
 
 			game.scene.Click("Mute");
 			Assert.True(PlayerPrefsHandler.getIsSoundEnabled());
 			game.Until(() => game.Count("Sound: shoot") > 1);
+		}
+		using (Game game = new Game("SOUND_ENABLED\t0\n"))
+		{
+			game.Play();
+			game.scene.Click("Mute");
+			game.Wait(0.5f);
+			AudioSource music = MusicManager.instance.GetComponent<AudioSource>();
+			Assert.True(music.time > 0 && music.volume > 0);
 		}
 	}
 
@@ -312,6 +353,9 @@ public class SceneTests
 				Assert.Equal(opened + 1, game.Count("Open URL: " + link[1]));
 				Assert.Equal("Analytics event: " + link[2], game.Output.Split('\n').Last(l => l.StartsWith("Analytics event: ")).TrimEnd());
 			}
+			// The example is a desktop player, where the store and app links fall back to the web.
+			Assert.Equal(4, game.Count("Open URL: https://play.google.com/store/apps/details?id="));
+			Assert.Equal(1, game.Count("Open URL: https://www.facebook.com/pg/"));
 		}
 	}
 
