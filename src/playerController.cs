@@ -2,6 +2,15 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 
+/// <summary>
+/// Contract for controllers that are given a player object and then report its position.
+/// </summary>
+public interface playerController
+{
+    void setPlayer(GameObject go);
+    void sendPosition();
+}
+
 public class PlayerController : MonoBehaviour, playerController
 {
 	public static PlayerController instance;
