@@ -103,7 +103,7 @@ public class GameInstance
 	/// <param name="reader"></param>
 	public void nextFrame(BinaryReader reader) {
 		lock(this) {
-			nextFrame2(binaryReaderToBitBuffer(reader));
+			nextFrame(binaryReaderToBitBuffer(reader));
 		}
 	}
 	public static void debugPrint(string s) {
@@ -111,7 +111,7 @@ public class GameInstance
 			return;
 		Debug.Log (s);
 	}
-	private void nextFrame2(BitBuffer bb) {
+	private void nextFrame(BitBuffer bb) {
 		if (bb.getBit ()) {
 			int entityCount = bb.readInt (16);
 			debugPrint ("Entity updates: " + entityCount);
