@@ -270,14 +270,14 @@ public class Properties {
 		}
 		public object getDefault() { return 0;}
 	}
-	private static int intOrDefault(object v) {return (int)(v != null ? (int)v : 0);}
+	private static int intOrDefault(object v) {return v != null ? (int)v : 0;}
 	private class FloatHandler : TypeHandler {
 		public object ApplyDelta(BitBuffer bb, object val, byte bitsNeeded) {
 			return floatOrDefault(val)+bb.readFloat(bitsNeeded);
 		}
 		public object getDefault() { return (float)0;}
 	}
-	private static float floatOrDefault(object v) {return (float)(v != null ? (float)v : 0);}
+	private static float floatOrDefault(object v) {return v != null ? (float)v : 0;}
 	private class Float1DPHandler : TypeHandler {
 		public object ApplyDelta(BitBuffer bb, object val, byte bitsNeeded) {
 			return floatOrDefault(val)+(bb.readInt(bitsNeeded)/10f);
@@ -303,7 +303,7 @@ public class Properties {
 		}
 		public object getDefault() { return new Vector2(0,0);}
 	}
-	private static Vector2 vector2OrDefault(object v) {return (Vector2)(v != null ? (Vector2)v : new Vector2(0,0));}
+	private static Vector2 vector2OrDefault(object v) {return v != null ? (Vector2)v : new Vector2(0,0);}
 	private static float vector2OrDefault(object v, int index) {
 		return v == null ? 0 : (index == 0 ? ((Vector2)v).x : ((Vector2)v).y);
 	}
@@ -315,7 +315,7 @@ public class Properties {
 		}
 		public object getDefault() { return new Vector3(0,0,0);}
 	}
-	private static Vector3 vector3OrDefault(object v) {return (Vector3)(v != null ? (Vector3)v : new Vector3(0,0,0));}
+	private static Vector3 vector3OrDefault(object v) {return v != null ? (Vector3)v : new Vector3(0,0,0);}
 	private static float vector3OrDefault(object v, int index) {
 		return v == null ? 0 : (index == 0 ? ((Vector3)v).x : index == 1 ? ((Vector3)v).y : ((Vector3)v).z);
 	}
@@ -372,7 +372,7 @@ public class Properties {
 		}
 		public object getDefault() { return string.Empty;}
 	}
-	private static string stringOrDefault(object v) {return (string)(v != null ? (string)v : string.Empty);}
+	private static string stringOrDefault(object v) {return v != null ? (string)v : string.Empty;}
 	private class BooleanHandler : TypeHandler {
 		public object ApplyDelta(BitBuffer bb, object val, byte bitsNeeded) {
 			return !booleanOrDefault (val);
@@ -381,7 +381,7 @@ public class Properties {
 	}
 
 	private static bool booleanOrDefault(object v) {
-		return (bool)(v != null ? (bool)v : false);
+		return v != null ? (bool)v : false;
 	}
 
 	private class ByteArrayHandler : TypeHandler {
@@ -391,7 +391,7 @@ public class Properties {
 		public object getDefault() { return new byte[]{};}
 	}
 
-	private static byte[] byteArrayOrDefault(object v) {return (byte[])(v != null ? (byte[])v : new byte[0]);}
+	private static byte[] byteArrayOrDefault(object v) {return v != null ? (byte[])v : new byte[0];}
 
 	private class IntArrayHandler : TypeHandler {
 		public object ApplyDelta(BitBuffer bb, object val, byte bitsNeeded) {
@@ -400,7 +400,7 @@ public class Properties {
 		public object getDefault() { return new int[]{};}
 	}
 
-	private static int[] intArrayOrDefault(object v) {return (int[])(v != null ? (int[])v : new int[0]);}
+	private static int[] intArrayOrDefault(object v) {return v != null ? (int[])v : new int[0];}
 
 	private class BoolArrayHandler : TypeHandler {
 		public object ApplyDelta(BitBuffer bb, object val, byte bitsNeeded) {
@@ -409,13 +409,13 @@ public class Properties {
 		public object getDefault() { return new bool[]{};}
 	}
 
-	private static bool[] boolArrayOrDefault(object v) {return (bool[])(v != null ? (bool[])v : new bool[0]);}
+	private static bool[] boolArrayOrDefault(object v) {return v != null ? (bool[])v : new bool[0];}
 
-	private static byte2DArray byte2DArrayOrDefault(object v) {return (byte2DArray)(v != null ? (byte2DArray)v : new byte2DArray());}
+	private static byte2DArray byte2DArrayOrDefault(object v) {return v != null ? (byte2DArray)v : new byte2DArray();}
 
-	private static short2DArray ushort2DArrayOrDefault(object v) {return (short2DArray)(v != null ? (short2DArray)v : new short2DArray());}
+	private static short2DArray ushort2DArrayOrDefault(object v) {return v != null ? (short2DArray)v : new short2DArray();}
 
-	private static sparseByte3DArray sparseByte3DArrayOrDefault(object v) {return (sparseByte3DArray)(v != null ? (sparseByte3DArray)v : new sparseByte3DArray());}
+	private static sparseByte3DArray sparseByte3DArrayOrDefault(object v) {return v != null ? (sparseByte3DArray)v : new sparseByte3DArray();}
 
 	private class Byte2DArrayHandler : TypeHandler {
 		public object ApplyDelta(BitBuffer bb, object val, byte bitsNeeded) {
@@ -527,9 +527,9 @@ public class Properties {
 				if (v.info.customPalette) {
 					v.info.palette = new Color[bb.readFibonacci()];
 					for (int i = 0; i < v.info.palette.Length; i++) {
-						int r = (int)bb.getByte();
-						int g = (int)bb.getByte();
-						int b = (int)bb.getByte();
+						int r = bb.getByte();
+						int g = bb.getByte();
+						int b = bb.getByte();
 						v.info.palette [i] = new Color (r/255.0f, g/255.0f, b/255.0f);
 						Debug.Log (v.info.palette [i]+" "+r+" "+g+" "+b); 
 					}
@@ -551,7 +551,7 @@ public class Properties {
 				int numBlockStretchRecords = bb.readFibonacci ();
 				for (int i = 0; i < numBlockStretchRecords; i++) {
 					instructions.Add (new blockStretch () {
-						block = (byte)(v.info.customPalette ? bb.getInt (bitsNeededForPalette) : (int)bb.getByte ()),
+						block = (byte)(v.info.customPalette ? bb.getInt (bitsNeededForPalette) : bb.getByte ()),
 						length = bb.readFibonacci ()
 					});
 				}

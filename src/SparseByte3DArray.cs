@@ -45,7 +45,7 @@ public class sparseByte3DArray {
 				uint g = (int_default_palette[i] >> 8) % 256;
 				uint b = (int_default_palette[i] >> 0) % 256;
 				
-				default_palette[i] = new Color((float) r / 255.0f, (float) g / 255.0f, (float) b / 255.0f);
+				default_palette[i] = new Color(r / 255.0f, g / 255.0f, b / 255.0f);
 			}
 		}
 		

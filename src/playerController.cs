@@ -26,7 +26,7 @@ public class PlayerController : MonoBehaviour, playerController
 	/// <summary>
 	/// Equals 1/(2π), about 0.159.
 	/// </summary>
-	public static float sizeMultiplier = (float)1 / (2 * Mathf.PI);
+	public static float sizeMultiplier = 1 / (2 * Mathf.PI);
 	private Vector2 lastSentPosition = new Vector2(0, 0);
 	private float lastSentAngle = 0;
 	private float lastSentBarrelAngle = 0;
@@ -109,7 +109,7 @@ public class PlayerController : MonoBehaviour, playerController
 
 			// Speed falls linearly with misalignment: 45 degrees off gives half speed, 90 degrees
 			// gives none.
-			float movementPercentage = (1 - Mathf.Abs (angleDifference / ((float)Mathf.PI / 2))) * moveMultiplier;
+			float movementPercentage = (1 - Mathf.Abs (angleDifference / (Mathf.PI / 2))) * moveMultiplier;
 
 			Vector2 moveDelta = MathFunctions.Vector2FromAngle (curAngle) * (movementPercentage * moveSpeed * Time.deltaTime);
 
