@@ -189,7 +189,6 @@ public class GameNetworkLogic : gameListener
 		{
 			GameObject go = GamePrefabBatcher.GetInstance(Consts.instance.AbsorberPrefab, Consts.instance.Entities.transform
 			, p.getVector2AsVector3("position", 1f));
-			Absorber spawnedAbsorber = go.GetComponent<Absorber>();
 
 			gameObjects.Add(id, go);
 			onAbsorberStateChange(go, p, id);
@@ -329,7 +328,6 @@ public class GameNetworkLogic : gameListener
 			return;
 		}
 
-		string entityType = p.pc.entityName;
 		GameObject go = getGO(id);
 
 		// Removed from the map before destruction so lookups never return a destroyed object.

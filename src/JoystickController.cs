@@ -175,7 +175,6 @@ public class JoystickController : MonoBehaviour
 
 	private Rect getRect()
 	{
-		Vector2 objectPosition = GetComponent<RectTransform>().position;
 		Rect rect = GetComponent<RectTransform>().rect;
 		// The rect is in canvas units; scaled by the canvas it is in screen pixels, as the position is.
 		float scale = GetComponentInParent<Canvas>().scaleFactor;

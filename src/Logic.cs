@@ -90,7 +90,6 @@ public class Logic : MonoBehaviour
 		if (!entities.ContainsKey(id))
 			return;
 
-		EntityType e = entities[id] != null ? entities[id].GetComponent<EntityType>() : null;
 		// A destroyed object still has a key, so the entry is removed even when it is already
 		// gone.
 		if (entities[id] != null)

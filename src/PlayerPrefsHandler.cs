@@ -66,10 +66,7 @@ class PlayerPrefsHandler{
     }
 
     public static bool getIsSoundEnabled() {
-        int val = 0;
-
-        val = PlayerPrefs.GetInt(SOUND_ENABLED, 1);
-        return val != 0;
+        return PlayerPrefs.GetInt(SOUND_ENABLED, 1) != 0;
     }
 
     public static bool setIsSoundEnabled(bool enabled) {
