@@ -96,14 +96,8 @@ public class Networking : MonoBehaviour
         
         foreach (string ip in ips)
         {
-            // Only addresses whose scheme matches whether the page was loaded over https are
-            // started.
-            if (usingSecure == ip.StartsWith("wss://"))
-            {
-                print("going into connect for " + ip);
-                StartCoroutine(connect(ip));
-            }
-            
+            print("going into connect for " + ip);
+            StartCoroutine(connect(ip));
         }
 
         yield return 0;
